@@ -213,10 +213,10 @@ namespace HotWater
                 _frmMain._DOC_INFO.jsonTxtStr = (string[])TxtStr.ToArray(typeof(string));
                 for (ushort i = 0; i < _frmMain._DOC_INFO.jsonTxtStr.Length; i++)
                 {
-                    // Strips the escaped quoting around each entry, leaving the bare URL to
-                    // request.
+                    // Strips the escaped quoting around each entry and the list's closing ]}, leaving
+                    // the bare URL to request.
                     _frmMain._DOC_INFO.jsonTxtStr[i] = _frmMain._DOC_INFO.jsonTxtStr[i].Replace(@"\x22pageLoadUrl\x22:\x22", "");
-                    _frmMain._DOC_INFO.jsonTxtStr[i] = _frmMain._DOC_INFO.jsonTxtStr[i].Replace(@"\x22}", "");
+                    _frmMain._DOC_INFO.jsonTxtStr[i] = _frmMain._DOC_INFO.jsonTxtStr[i].Replace(@"\x22}", "").TrimEnd(']', '}');
                     _frmMain._DOC_INFO.jsonTxtStr[i] = _frmMain._DOC_INFO.jsonTxtStr[i].Replace(@"\\\", "");
                 }
 
