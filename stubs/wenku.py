@@ -69,10 +69,11 @@ class Wenku(BaseHTTPRequestHandler):
 
     def do_POST(self):
         url = urlsplit(self.path)
-        doc = url.path == '/browse/getrequest' and load(dict(parse_qsl(url.query)).get('doc_id', ''))
+        doc_id = dict(parse_qsl(url.query)).get('doc_id', '')
+        doc = url.path == '/browse/getrequest' and load(doc_id)
         if not doc or doc[4] is None:
             return self.send_error(404)
-        pages = [{'pageIndex': n, 'pageLoadUrl': 'http://wkretype.bdimg.com/retype/swf/%s/%d' % (os.path.basename(doc[0]), n)}
+        pages = [{'pageIndex': n, 'pageLoadUrl': 'http://wkretype.bdimg.com/retype/swf/%s/%d' % (doc_id, n)}
                  for n in range(1, len(doc[4]) + 1)]
         self.answer(json.dumps(pages).encode(), 'application/json')
 
