@@ -40,6 +40,7 @@ namespace HotWater
             if (_frmMain._DOC_INFO.DOC_TYPE.ToUpper() == Global.DOC_TYPE.TXT.ToString())
             {
                 GetTXT(1);
+                if (ErrorFlag) return;
             }
             else
             //广告分享型-->转换成图片-->最后转换成PDF
@@ -232,7 +233,7 @@ namespace HotWater
                      
                     catch
                     {
-
+                        newTxtStr = "";
                     }
                     finally
                     {

@@ -129,6 +129,13 @@ namespace HotWater.Tests
         {
             Assert.Equal(Global._WORK_STATUS_INFO.DOWN_ERROR, Download("lost"));
             Assert.False(File.Exists(Saved("丢失页面的文档.pdf")));
+            Assert.Equal(Global._WORK_STATUS_INFO.DOWN_ERROR, Download("losttxt"));
+            // Lets the text document's run go on past its failure, as it would in the window.
+            for (int i = 0; i < 50; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
             Assert.Equal("", TkList());
         }
     }
