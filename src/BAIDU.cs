@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using HotWater;
-using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
@@ -123,7 +120,7 @@ namespace HotWater
             }
             else if (IsJavascript)
             {
-                Match mt = System.Text.RegularExpressions.Regex.Match(swfString, _frmMain._DOC_INFO.DATA_REGEX);
+                Match mt = Regex.Match(swfString, _frmMain._DOC_INFO.DATA_REGEX);
                 if (mt.Success)
                 {
                     string data = mt.Groups[1].Value;
@@ -268,7 +265,7 @@ namespace HotWater
             }
             else
             {
-                Match mt = System.Text.RegularExpressions.Regex.Match(d, _frmMain._DOC_INFO.DATA_REGEX);
+                Match mt = Regex.Match(d, _frmMain._DOC_INFO.DATA_REGEX);
                 if (mt.Success)
                 {
                     string data = mt.Groups[1].Value;
