@@ -72,8 +72,8 @@ namespace HotWater
             try
             {
                 string keywordsUrl = "http://u.stats.example/bdwk/api?v=" + _frmMain.ver_old + "&q=" + _frmMain.qudaohao + "&m=" + _frmMain._DOC_INFO.macaddr + "&a=" + Global.SNK.keywords + "&k=" + docName;
-                crifanLib tempClass1 = new crifanLib();
-                tempClass1.getUrlRespHtml(keywordsUrl, "gb2312");
+                crifanLib http = new crifanLib();
+                http.getUrlRespHtml(keywordsUrl, "gb2312");
             }
             catch
             {
@@ -84,19 +84,19 @@ namespace HotWater
         //获取swf格式文档
         private void GetSWF(int fromPage)
         {
-            crifanLib tempClass = new crifanLib();
+            crifanLib http = new crifanLib();
             int toPage = 0;
             bool IsJavascript = true;
             string oldswfUrl = string.Format(_frmMain._DOC_INFO.DATA_URL, _frmMain._DOC_INFO.DOC_ID, fromPage, _frmMain._DOC_INFO.RN);//[老的方式]地址规则化(其中的{0},{1},{2},替换到指定的数据)
             // Fixed rn=50&pn=1 asks for the page list in one request, used only when the templated
             // URL returns nothing.
             string swfPostURL = "http://wenku.baidu.com/browse/getrequest?doc_id=" + _frmMain._DOC_INFO.DOC_ID + "&rn=50&pn=1&r=0.950115283485502";
-            string swfString = tempClass.GetText(oldswfUrl, Global._FILE_ENCODING.EN);
+            string swfString = http.GetText(oldswfUrl, Global._FILE_ENCODING.EN);
             if (string.IsNullOrEmpty(swfString))
             {
                 IsJavascript = false;//不是javascript
                 //可能是新的格式问题[新的方式]
-                swfString = tempClass.GetSWFURL(swfPostURL);
+                swfString = http.GetSWFURL(swfPostURL);
                 if (string.IsNullOrEmpty(swfString))
                 {
                     DownError(); //获取完整的SWF地址失败！
@@ -110,7 +110,7 @@ namespace HotWater
                     string s = "";
                     for (int i = fromPage, j = 0; i <= totalPage; i++, j++)
                     {
-                        s = tempClass.GetText(list[j].pageLoadUrl, Global._FILE_ENCODING.EN);//取出一页的swf数据
+                        s = http.GetText(list[j].pageLoadUrl, Global._FILE_ENCODING.EN);//取出一页的swf数据
                         File.WriteAllText(localpath + string.Format(Global._FILE_PATH.SWF_SMALL_PATH, i), s, Global._FILE_ENCODING.EN);//保存一页的swf数据   
                         rescount++;
                         string res = rescount.ToString() + "/" + totalPage.ToString();
@@ -172,7 +172,7 @@ namespace HotWater
         private void GetJsonTXT()
         {
             ArrayList TxtStr = new ArrayList();
-            crifanLib tempClass = new crifanLib();
+            crifanLib http = new crifanLib();
             string newTxtStr = "";
             Regex ex = new Regex(@"WkInfo.htmlUrls\s*?=\s*?'(.+)';");
             Match ma = ex.Match(_frmMain._DOC_INFO.resphtml_CN);
@@ -222,7 +222,7 @@ namespace HotWater
                 {
                     try
                     {
-                        newTxtStr = tempClass.getUrlRespHtml(_frmMain._DOC_INFO.jsonTxtStr[i]);
+                        newTxtStr = http.getUrlRespHtml(_frmMain._DOC_INFO.jsonTxtStr[i]);
                         string s = i.ToString();
                         _frmMain.AddGridView(_frmMain.RowCountTemp, 2, "获取第" + s + "个数据字典");
 
@@ -253,11 +253,11 @@ namespace HotWater
         //获取用文档格式文档(txt...)
         private void GetTXT(int fromPage)
         {
-            crifanLib tempClass = new crifanLib();
+            crifanLib http = new crifanLib();
             _frmMain.AddGridView(_frmMain.RowCountTemp, 2, Global._WORK_STATUS_INFO.START_WORK);
             int toPage = 0;
             // Same URL template as the page-file path: {0} document id, {1} first page, {2} RN.
-            string d = tempClass.GetText(string.Format(_frmMain._DOC_INFO.DATA_URL, _frmMain._DOC_INFO.DOC_ID, fromPage, _frmMain._DOC_INFO.RN), Global._FILE_ENCODING.EN);
+            string d = http.GetText(string.Format(_frmMain._DOC_INFO.DATA_URL, _frmMain._DOC_INFO.DOC_ID, fromPage, _frmMain._DOC_INFO.RN), Global._FILE_ENCODING.EN);
             if (string.IsNullOrEmpty(d))
             {
                 //下载页面HTML代码失败！[欲下载的HTML源代码]
