@@ -113,8 +113,7 @@ namespace HotWater
                         s = http.GetText(list[j].pageLoadUrl, Global._FILE_ENCODING.EN);//取出一页的swf数据
                         File.WriteAllText(localpath + string.Format(Global._FILE_PATH.SWF_SMALL_PATH, i), s, Global._FILE_ENCODING.EN);//保存一页的swf数据   
                         rescount++;
-                        string res = rescount.ToString() + "/" + totalPage.ToString();
-                        _frmMain.AddGridView(_frmMain.RowCountTemp, 2, Global._WORK_STATUS_INFO.START_WORK + res);
+                        _frmMain.AddGridView(_frmMain.RowCountTemp, 2, Global._WORK_STATUS_INFO.START_WORK + rescount + "/" + totalPage);
                     }
                 }
             }
@@ -142,8 +141,7 @@ namespace HotWater
                 {
                     File.WriteAllText(localpath + string.Format(Global._FILE_PATH.SWF_SMALL_PATH, i), matchs[j].Value, Global._FILE_ENCODING.EN);
                     rescount++;
-                    string res = rescount.ToString() + "/" + totalPage.ToString();
-                    _frmMain.AddGridView(_frmMain.RowCountTemp, 2, Global._WORK_STATUS_INFO.START_WORK + res);
+                    _frmMain.AddGridView(_frmMain.RowCountTemp, 2, Global._WORK_STATUS_INFO.START_WORK + rescount + "/" + totalPage);
                 }
                 // One recursive call per further batch, until toPage reaches totalPage.
                 if (toPage < totalPage) GetSWF(toPage + 1);
@@ -183,7 +181,7 @@ namespace HotWater
                 string[] Str = ma.Groups[1].Value.Split(',');
                 string jsonStr = " ";
                 // Stops one short of the end so Str[thisStr + 1] stays in range.
-                for (ushort thisStr = 0; thisStr < Str.Length - 1; thisStr++)
+                for (int thisStr = 0; thisStr < Str.Length - 1; thisStr++)
                 {
                     if (Str[thisStr].Contains("json"))
                     {
@@ -209,7 +207,7 @@ namespace HotWater
 
 
                 _frmMain._DOC_INFO.jsonTxtStr = (string[])TxtStr.ToArray(typeof(string));
-                for (ushort i = 0; i < _frmMain._DOC_INFO.jsonTxtStr.Length; i++)
+                for (int i = 0; i < _frmMain._DOC_INFO.jsonTxtStr.Length; i++)
                 {
                     // Strips the escaped quoting around each entry and the list's closing ]}, leaving
                     // the bare URL to request.
@@ -218,13 +216,12 @@ namespace HotWater
                     _frmMain._DOC_INFO.jsonTxtStr[i] = _frmMain._DOC_INFO.jsonTxtStr[i].Replace(@"\\\", "");
                 }
 
-                for (ushort i = 0; i < _frmMain._DOC_INFO.jsonTxtStr.Length; i++)
+                for (int i = 0; i < _frmMain._DOC_INFO.jsonTxtStr.Length; i++)
                 {
                     try
                     {
                         newTxtStr = http.getUrlRespHtml(_frmMain._DOC_INFO.jsonTxtStr[i]);
-                        string s = i.ToString();
-                        _frmMain.AddGridView(_frmMain.RowCountTemp, 2, "获取第" + s + "个数据字典");
+                        _frmMain.AddGridView(_frmMain.RowCountTemp, 2, "获取第" + i + "个数据字典");
 
                     }
                      
